@@ -43,6 +43,7 @@ namespace Common.com485
             VALIDATE_GREATER_THAN,
             VALIDATE_SMALLER_THAN,            
             BUTTON_ACTION,
+            userMetadata,
         };
 
         public enum fieldType

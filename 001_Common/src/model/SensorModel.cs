@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Common.com485;
 using Newtonsoft.Json.Linq;
 using System.Net;
+using UserMeta;
 
 namespace Common.model
 {

@@ -13,6 +13,7 @@ using Common;
 using Common.com485;
 using Common.model;
 using Common.view;
+using UserMeta;
 
 namespace UserHost.view
 {
@@ -122,6 +123,40 @@ namespace UserHost.view
                 addressTextBox.Enabled = false;
                 initConnection();
             }
+        }
+
+        /// <summary>
+        /// Makes the reader for the selected port at the address the box shows and runs its
+        /// blocking connect on a background thread; the Configure tab is built again for it. With
+        /// Remote Support checked the reader also serves a support session under a new password.
+        /// </summary>
+        private void initConnection()
+        {
+            ushort boxAddr;
+            if (UInt16.TryParse(addressTextBox.Text, out boxAddr))
+            {
+                m_addr = boxAddr;
+            }
+
+            lock (this)
+            {
+                if (remoteControlCB.Checked)
+                {
+                    remotePwdValue = new Random().Next(100000, 1000000);
+                    remotePasswordLabel.Text = remotePwdValue.ToString();
+                    m_reader = new WebSocketModbusSlave((string)comCombo.SelectedItem, m_baudRate, m_model, m_addr, m_FieldMap, m_logicalMap, m_sortingMap, remotePwdValue);
+                }
+                else
+                {
+                    remotePasswordLabel.Text = "";
+                    m_reader = new ModbusReader((string)comCombo.SelectedItem, m_baudRate, m_model, m_addr, m_FieldMap, m_logicalMap, m_sortingMap);
+                }
+                resetFieldMap = true;
+            }
+
+            Thread connection = new Thread(m_reader.connect);
+            connection.IsBackground = true;
+            connection.Start();
         }
 
         void UserFormLoad(object sender, EventArgs e)
