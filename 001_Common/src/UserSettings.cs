@@ -15,6 +15,19 @@ namespace Common
         }
 
         /// <summary>
+        /// Mono writes a setting that was not assigned in this run as empty, so every setting is
+        /// assigned its own value before it is written.
+        /// </summary>
+        public override void Save()
+        {
+            foreach (SettingsProperty property in Properties)
+            {
+                this[property.Name] = this[property.Name];
+            }
+            base.Save();
+        }
+
+        /// <summary>
         /// The COM port chosen last, selected again at the next start.
         /// </summary>
         [UserScopedSetting]
