@@ -205,6 +205,9 @@ namespace UserHost.view
                     videoRecordingBtn.Hide();
                     if (tabControl1.TabPages.Contains(tabMonitor))
                     {
+                        // Mono shows no page when the selected page is removed, so the page that
+                        // stays is selected first.
+                        tabControl1.SelectedTab = tabConfig;
                         tabControl1.TabPages.Remove(tabMonitor);
                     }
 
