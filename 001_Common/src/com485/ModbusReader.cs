@@ -899,11 +899,10 @@ namespace Common.com485
 					}
 					else
 					{
-						// The final chunk size is len % 124. Example: len 300 reads 124, 124, then
-						// 52. When len is an exact multiple of 124 the last pass takes the branch
-						// above, so a zero-length read never occurs here.
-						Buffer.BlockCopy(m_modbusImp.ReadHoldingRegisters(address, (ushort) (modbusAddr + readSoFar), (ushort) (len % MAX_MODBUS_BUF_SIZE)), 0, block, readSoFar*2, len%MAX_MODBUS_BUF_SIZE*2);
-						readSoFar += (ushort) (len % MAX_MODBUS_BUF_SIZE);
+						// The final chunk reads what is left. Example: len 300 reads 124, 124, then
+						// 52; len 248 reads 124 twice.
+						Buffer.BlockCopy(m_modbusImp.ReadHoldingRegisters(address, (ushort) (modbusAddr + readSoFar), (ushort) (len - readSoFar)), 0, block, readSoFar*2, (len - readSoFar)*2);
+						readSoFar = len;
 					}
 				}
 				return block;
@@ -941,8 +940,8 @@ namespace Common.com485
 					}
 					else
 					{
-						Buffer.BlockCopy(m_modbusImp.ReadInputRegisters(address, (ushort) (modbusAddr + readSoFar), (ushort) (len % MAX_MODBUS_BUF_SIZE)), 0, block, readSoFar*2, len%MAX_MODBUS_BUF_SIZE*2);
-						readSoFar += (ushort) (len % MAX_MODBUS_BUF_SIZE);
+						Buffer.BlockCopy(m_modbusImp.ReadInputRegisters(address, (ushort) (modbusAddr + readSoFar), (ushort) (len - readSoFar)), 0, block, readSoFar*2, (len - readSoFar)*2);
+						readSoFar = len;
 					}
 				}
 				return block;
