@@ -20,7 +20,8 @@ namespace Common.com485
         private static ClientWebSocket s_remote;
 
         private readonly int m_password;
-        private ClientWebSocket m_socket;
+        // Made with the reader, so a close that comes before the session starts ends it too.
+        private readonly ClientWebSocket m_socket = new ClientWebSocket();
 
         public WebSocketModbusSlave(String com, int baudRate, SensorModel model, ushort addr, Hashtable fieldMap, Hashtable logicalMap, Hashtable sortingMap, int password)
             : base(com, baudRate, model, addr, fieldMap, logicalMap, sortingMap)
@@ -59,19 +60,18 @@ namespace Common.com485
         {
             try
             {
-                ClientWebSocket socket = new ClientWebSocket();
-                m_socket = s_remote = socket;
-                socket.ConnectAsync(new Uri(UserSettings.Default.RemoteSupportServer), CancellationToken.None).Wait();
+                s_remote = m_socket;
+                m_socket.ConnectAsync(new Uri(UserSettings.Default.RemoteSupportServer), CancellationToken.None).Wait();
                 send(Encoding.ASCII.GetBytes(m_password.ToString()), WebSocketMessageType.Text);
 
                 byte[] buffer = new byte[512];
-                while (socket.State == WebSocketState.Open)
+                while (m_socket.State == WebSocketState.Open)
                 {
                     int length = 0;
                     WebSocketReceiveResult result;
                     do
                     {
-                        result = socket.ReceiveAsync(new ArraySegment<byte>(buffer, length, buffer.Length - length), CancellationToken.None).Result;
+                        result = m_socket.ReceiveAsync(new ArraySegment<byte>(buffer, length, buffer.Length - length), CancellationToken.None).Result;
                         length += result.Count;
                     } while (!result.EndOfMessage && length < buffer.Length);
 
@@ -152,12 +152,8 @@ namespace Common.com485
 
         private void closeRemote()
         {
-            ClientWebSocket socket = m_socket;
-            if (socket != null)
-            {
-                socket.Abort();
-                socket.Dispose();
-            }
+            m_socket.Abort();
+            m_socket.Dispose();
         }
     }
 }
