@@ -1,5 +1,5 @@
 // Stand-in for a detector, a device that is not here: a Modbus RTU slave on standard input and
-// output, which socat puts behind a serial port (see start-detector.sh). It holds a register
+// output, which socat puts behind a serial port (see start.sh). It holds a register
 // table loaded from a text file, answers functions 3 and 4 from it (one table serves both) and
 // 6 and 16 by writing into it, answers exception 2 for an address outside the table and 1 for
 // another function, and logs each request to standard error.

@@ -67,6 +67,12 @@ namespace UserHost.Tests
             Assert.True(reader.isInSync());
             bar.updateInfoBar();
             Assert.Equal("In alarm", bar.Controls[2].Text);
+
+            // A reconnect makes a new reader, which clears the registers before it has read.
+            new ReaderHarness(table, model);
+            bar.updateInfoBar();
+            Assert.Equal("Detector F100 version 02A", bar.Controls[1].Text);
+            Assert.Equal("In alarm", bar.Controls[2].Text);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
@@ -34,12 +35,12 @@ namespace UserHost.view
         }
 
         /// <summary>
-        /// Shows the detector as the model holds it now.
+        /// Shows the detector as the model holds it now, once it holds the alarm register.
         /// </summary>
         public void updateInfoBar()
         {
             Hashtable metadata = m_model.modelMetadata;
-            if (metadata == null)
+            if (metadata == null || m_model.getAlarmLevels() == UInt16.MaxValue)
             {
                 return;
             }
