@@ -31,6 +31,27 @@ namespace UserHost.Tests
             Assert.True(earlier.getFieldMap().ContainsKey(100));
         }
 
+        private class Bytes : ByteArrayRetreive
+        {
+            public byte[] getByteArray() { return new byte[] { 1, 2, 3, 4, 5 }; }
+        }
+
+        [Fact]
+        public void registersAreTurnedIntoBytesAndStringsWhole()
+        {
+            RegisterTable table = RegisterTable.detector("F100.02A", 1);
+            ReaderHarness reader = new ReaderHarness(table, new SensorModel());
+            MetaField odd = new MetaField();
+            odd[MetaField.modbusFields.MODBUS_ADDRESS] = 120;
+            odd[MetaField.modbusFields.MODBUS_REGISTER_TYPE] = MetaField.registerType.BYTEARR;
+            odd[MetaField.modbusFields.LENGTH] = 5;
+
+            reader.writeRegister(odd, new Bytes());
+
+            Assert.Equal("write 120 = 513 1027", table.requests[0]);
+            Assert.Equal("ABCDE", reader.readNullTerminatedString(new ushort[] { 0x4241, 0x4443, 0x45, 0x4646 }, 0));
+        }
+
         [Fact]
         public void aGasDetectorTypeTakesTheFixedGasModel()
         {

@@ -70,6 +70,7 @@ namespace UserHost.Tests
 
             // A reconnect makes a new reader, which clears the registers before it has read.
             new ReaderHarness(table, model);
+            Assert.False(model.isAlarm());
             bar.updateInfoBar();
             Assert.Equal("Detector F100 version 02A", bar.Controls[1].Text);
             Assert.Equal("In alarm", bar.Controls[2].Text);

@@ -97,6 +97,7 @@ namespace Common.com485
 			{
 				Console.WriteLine(e.Message);
 				Console.WriteLine(e.StackTrace);
+				m_model.setNotModBus();
 			}
 		}
 
@@ -487,9 +488,12 @@ namespace Common.com485
 				} //end if proceed
 			} // end for
 
-			//read last bit
-			u = modbusReaderFunc(address, (ushort) (minInBlock), (ushort) (maxInBlock - minInBlock));
-			processRegisterBlock(registerResultMap, minInBlock, fieldsInBlock, u);
+			//read last bit, unless every field was skipped
+			if (fieldsInBlock.Count > 0)
+			{
+				u = modbusReaderFunc(address, (ushort) (minInBlock), (ushort) (maxInBlock - minInBlock));
+				processRegisterBlock(registerResultMap, minInBlock, fieldsInBlock, u);
+			}
 
 			if (registerResultMap.Count > 0)
 			{
@@ -611,7 +615,7 @@ namespace Common.com485
 
 		public String readNullTerminatedString(UInt16[] u, int offset)
 		{
-			byte[] ascii = getBytesFromShortArr(u, offset, u.Length - offset);
+			byte[] ascii = getBytesFromShortArr(u, offset, (u.Length - offset) * 2);
 			return AsciiBytesToString(ascii, 0, ascii.Length);
 		}
 
@@ -835,9 +839,9 @@ namespace Common.com485
 					byte[] bytes = bytesToWrite.getByteArray();
 					int length = (int) field[MetaField.modbusFields.LENGTH];
 					// Writes length/2 registers taken from the start of the byte array, low byte
-					// first; the array must hold at least length bytes.
+					// first; an odd length drops its last byte, as the read does.
 					ushort[] converted = new ushort[length / 2];
-					for (int i = 0; i < length; i = i + 2)
+					for (int i = 0; i + 1 < length; i = i + 2)
 					{
 						converted[i / 2] = BitConverter.ToUInt16(bytes, i);
 					}

@@ -14,6 +14,7 @@ namespace Common.model
         public static Dictionary<string, Func<object, object>> graphDataFn = new Dictionary<string, Func<object, object>>();
         public static Dictionary<int, HashSet<string>> logicalIDRegistration = new Dictionary<int, HashSet<string>>();
         public static Dictionary<string, List<DateTime>> graphTime = new Dictionary<string, List<DateTime>>();
+        public static Dictionary<string, string> graphTimeKey = new Dictionary<string, string>();
         public static Dictionary<int, ArrayList> recordedData = new Dictionary<int, ArrayList>();
         public static ArrayList recordedTime = new ArrayList();
         public static ArrayList m_listSens1;
@@ -292,6 +293,7 @@ namespace Common.model
                 // when the key is registered again.
                 if (!graphTime.ContainsKey(timeKey))
                     graphTime[timeKey] = new List<DateTime>();
+                graphTimeKey[uniqueKey] = timeKey;
 
             }
         }
@@ -303,12 +305,13 @@ namespace Common.model
                 graphData.Remove(uniqueKey);
                 if (graphDataFn.ContainsKey(uniqueKey))
                     graphDataFn.Remove(uniqueKey);
-                // Throws KeyNotFoundException if the logical ID was never registered. The shared
-                // time key is removed even if other series still use it.
+                // Throws KeyNotFoundException if the logical ID was never registered. A shared
+                // time key is removed with the last series that uses it.
                 logicalIDRegistration[logicalID].Remove(uniqueKey);
                 if (logicalIDRegistration[logicalID].Count == 0)
                     logicalIDRegistration.Remove(logicalID);
-                if (graphTime.ContainsKey(timeKey))
+                graphTimeKey.Remove(uniqueKey);
+                if (graphTime.ContainsKey(timeKey) && !graphTimeKey.ContainsValue(timeKey))
                     graphTime.Remove(timeKey);
             }
         }
@@ -316,9 +319,11 @@ namespace Common.model
 
         public void EnqueueTime(DateTime time)
         {
-            // Not locked, unlike the value buffer. Times wait here until flushDataBuffer moves
-            // them to the graphs.
-            bufferedTime.Add(time);
+            // Times wait here until flushDataBuffer moves them to the graphs.
+            lock (this)
+            {
+                bufferedTime.Add(time);
+            }
         }
 
         public void EnqueueCalcuatedValues(int logicalID, Hashtable h)
@@ -644,8 +649,8 @@ namespace Common.model
         }
 
         /// <summary>
-        /// Incremental per-id reader buffers are dropped too, so readers start fresh on their next
-        /// call. m_alarmSens and m_currSize are not reset.
+        /// Incremental per-id reader buffers and their time lists are dropped too, so readers
+        /// start fresh on their next call.
         /// </summary>
         public void clearAllArrays()
         {
@@ -654,9 +659,12 @@ namespace Common.model
                 m_listSens1.Clear();
                 m_listSens2.Clear();
                 m_listSens3.Clear();
+                m_alarmSens.Clear();
+                m_currSize = 0;
                 m_calculatedTime.Clear();
                 m_calculatedSize = 0;
                 m_sensorMap.Clear();
+                m_calculatedTimeMap.Clear();
                 m_SenseTime.Clear();
                 foreach (int calcType in Enum.GetValues(typeof(CalculatedType)))
                 {
@@ -689,22 +697,22 @@ namespace Common.model
 
         /// <summary>
         /// Index is 0-based here: 0-2 are sensors and 3 is the alarm. The id entry is created
-        /// outside the lock on first use.
+        /// on first use.
         /// </summary>
         public ArrayList getSensorIncrArray(int id, int i)
         {
-            ArrayList[] arrs = (ArrayList[])m_sensorMap[id];
-            if (m_sensorMap[id] == null)
-            {
-                arrs = new ArrayList[4];
-                arrs[0] = new ArrayList();
-                arrs[1] = new ArrayList();
-                arrs[2] = new ArrayList();
-                arrs[3] = new ArrayList();
-                m_sensorMap[id] = arrs;
-            }
             lock (this)
             {
+                ArrayList[] arrs = (ArrayList[])m_sensorMap[id];
+                if (m_sensorMap[id] == null)
+                {
+                    arrs = new ArrayList[4];
+                    arrs[0] = new ArrayList();
+                    arrs[1] = new ArrayList();
+                    arrs[2] = new ArrayList();
+                    arrs[3] = new ArrayList();
+                    m_sensorMap[id] = arrs;
+                }
                 switch (i)
                 {
                     case 0:
@@ -739,28 +747,28 @@ namespace Common.model
         public ArrayList[] getAllSensorIncrArray(int id)
         {
             ArrayList[] arr = new ArrayList[5];
-            if (m_sensorMap[id] == null)
-            {
-                ArrayList[] arrs = new ArrayList[4];
-                arrs[0] = new ArrayList();
-                arrs[1] = new ArrayList();
-                arrs[2] = new ArrayList();
-                arrs[3] = new ArrayList();
-                m_sensorMap[id] = arrs;
-            }
-            if (m_calculatedTimeMap[id] == null)
-            {
-                m_calculatedTimeMap[id] = new ArrayList();
-            }
-            ArrayList[] securtyCheck = (ArrayList[])m_sensorMap[id];
-            // Returns null when nothing new has arrived for this id since its last read. The first
-            // call for a new id always returns null.
-            if (securtyCheck != null && securtyCheck[0].Count == 0)
-            {
-                return null;
-            }
             lock (this)
             {
+                if (m_sensorMap[id] == null)
+                {
+                    ArrayList[] arrs = new ArrayList[4];
+                    arrs[0] = new ArrayList();
+                    arrs[1] = new ArrayList();
+                    arrs[2] = new ArrayList();
+                    arrs[3] = new ArrayList();
+                    m_sensorMap[id] = arrs;
+                }
+                if (m_calculatedTimeMap[id] == null)
+                {
+                    m_calculatedTimeMap[id] = new ArrayList();
+                }
+                ArrayList[] securtyCheck = (ArrayList[])m_sensorMap[id];
+                // Returns null when nothing new has arrived for this id since its last read. The
+                // first call for a new id always returns null.
+                if (securtyCheck != null && securtyCheck[0].Count == 0)
+                {
+                    return null;
+                }
                 // Every list is swapped for an empty one inside the lock, so the five returned
                 // lists line up sample for sample.
                 arr[0] = (ArrayList)((ArrayList[])m_sensorMap[id])[0];
@@ -872,15 +880,15 @@ namespace Common.model
                 if (m_isModbus)
                 {
                     // Register 1280 holds the alarm levels, and any value of 1 or more counts as
-                    // an alarm. The map entry must be a boxed UInt16, or the cast throws.
-                    return (UInt16)modbusParameterMap[1280] >= (int)1;
+                    // an alarm; before it is read there is none. The map entry must be a boxed
+                    // UInt16, or the cast throws.
+                    return modbusParameterMap[1280] != null && (UInt16)modbusParameterMap[1280] >= (int)1;
                 }
                 else
                 {
                     ArrayList alarmArray = getCalculatedArray(CalculatedType.ALARM, 1);
-                    // Uses bit 0x20 of the latest ALARM sample. At least two samples are needed,
-                    // so a single sample reads as no alarm.
-                    if (alarmArray != null && alarmArray.Count > 1)
+                    // Uses bit 0x20 of the latest ALARM sample; with no sample there is no alarm.
+                    if (alarmArray != null && alarmArray.Count > 0)
                         return (Convert.ToInt16((float)alarmArray[alarmArray.Count - 1]) & 0x20) > 0;
                     else
                         return false;
@@ -1056,7 +1064,7 @@ namespace Common.model
                             case MetaField.fieldType.OPTION:
                                 {
                                     // Values that cannot convert to Int16, for example ones that
-                                    // are too large, are exported as "0".
+                                    // are too large, are exported as they are.
                                     try
                                     {
                                         jInner.Add("value", Convert.ToInt16(val).ToString());
@@ -1064,7 +1072,7 @@ namespace Common.model
                                     }
                                     catch (Exception e)
                                     {
-                                        jInner.Add("value", "0");
+                                        jInner.Add("value", val.ToString());
                                     }
                                     break;
                                 }

@@ -93,9 +93,10 @@ namespace Common.view
 
                 if (c != null)
                 {
-                    modbusUserFields.Controls.Add(c, 1, count++);
+                    modbusUserFields.Controls.Add(c, 1, count);
                     modbusFieldMap[logId] = c;
                 }
+                count++;
             }
             // add a dummy bottom panel to force the table to start at the top.
             modbusUserFields.Controls.Add(new Panel(), 0, count);
