@@ -1,4 +1,7 @@
+using System.Drawing;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Common;
 using Common.com485;
@@ -46,6 +49,29 @@ namespace UserHost.Tests
                 Assert.IsType<ModbusReader>(Ui.field<Reader>(form, "m_reader"));
                 Assert.Equal("", password.Text);
                 Ui.field<Reader>(form, "m_reader").close();
+            }
+        }
+
+        [Fact]
+        public void thePingOnItsWorkerThreadSetsTheVideoIndicatorOnTheWindowsThread()
+        {
+            using (UserMainForm form = new UserMainForm())
+            {
+                form.Show();
+                Application.DoEvents();
+                Panel video = (Panel)form.Controls.Find("tcpConnPanel", true)[0];
+                video.BackColor = Color.Blue;
+                Thread windows = Thread.CurrentThread;
+                bool changedElsewhere = false;
+                video.BackColorChanged += (sender, e) => changedElsewhere |= Thread.CurrentThread != windows;
+
+                Thread ping = new Thread(() => typeof(UserMainForm).GetMethod("pingTcp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null));
+                ping.Start();
+                ping.Join();
+                Application.DoEvents();
+
+                Assert.False(changedElsewhere);
+                Assert.Equal(Color.Red, video.BackColor);
             }
         }
 

@@ -223,8 +223,8 @@ namespace UserHost.view
             // in between are merged in fieldsChanged and shown together.
             if (isModelChanged)
             {
-                readModel();
                 isModelChanged = false;
+                readModel();
             }
 
 
@@ -301,7 +301,7 @@ namespace UserHost.view
         }
         /// <summary>
         /// Runs on a new worker thread each tick. Its result in tcpPingAlive decides on a later
-        /// tick whether the live stream may run.
+        /// tick whether the live stream may run; the indicator is set on the windows thread.
         /// </summary>
         private void pingTcp()
         {
@@ -310,39 +310,53 @@ namespace UserHost.view
                 if (m_model.ip != null)
                 {
                     
-                    Ping pingSender = new Ping();
-
-                    if (m_model.ip.ToString().CompareTo("0.0.0.0") != 0)
+                    using (Ping pingSender = new Ping())
                     {
-                        PingReply reply = pingSender.Send(m_model.ip);
-
-                        // Display the result.
-                        if (reply.Status == IPStatus.Success)
+                        if (m_model.ip.ToString().CompareTo("0.0.0.0") != 0)
                         {
-                            tcpConnPanel.BackColor = Color.LawnGreen;
-                            tcpPingAlive = true;
+                            PingReply reply = pingSender.Send(m_model.ip);
+
+                            // Display the result.
+                            if (reply.Status == IPStatus.Success)
+                            {
+                                showPingResult(Color.LawnGreen);
+                                tcpPingAlive = true;
+                            }
+                            else
+                            {
+                                showPingResult(Color.Red);
+                                tcpPingAlive = false;
+                            }
                         }
                         else
                         {
-                            tcpConnPanel.BackColor = Color.Red;
+                            showPingResult(Color.Red);
                             tcpPingAlive = false;
                         }
-                    }
-                    else
-                    {
-                        tcpConnPanel.BackColor = Color.Red;
-                        tcpPingAlive = false;
                     }
                 }
                 else
                 {
-                    tcpConnPanel.BackColor = Color.Red;
+                    showPingResult(Color.Red);
                     tcpPingAlive = false;
                 }
             }
             catch (Exception)
             {
-                tcpConnPanel.BackColor = Color.Red;
+                showPingResult(Color.Red);
+                tcpPingAlive = false;
+            }
+        }
+
+        private void showPingResult(Color color)
+        {
+            try
+            {
+                BeginInvoke(new Action(() => tcpConnPanel.BackColor = color));
+            }
+            catch (InvalidOperationException)
+            {
+                // The window is not shown or already closed: there is no indicator to set.
             }
         }
 
@@ -365,9 +379,9 @@ namespace UserHost.view
 		/// </summary>
 		private void modelChanged(object sender, EventArgs<Hashtable> e)
 		{
-            isModelChanged = true;
             lock (this)
             {
+                isModelChanged = true;
                 if (e != null && e.Value != null)
                 {
                     foreach (Object key in e.Value.Keys)
