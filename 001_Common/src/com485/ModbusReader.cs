@@ -565,18 +565,18 @@ namespace Common.com485
 		private Byte[] getBytesFromShortArr(UInt16[] registerBlock, int currentAdd, int length)
 		{
 			byte[] bAscii = new byte[length];
-			int counter2 = 0;
+			int byteIndex = 0;
 			// Copies whole registers only, so length/2 registers fill at most length bytes;
 			// registers beyond the returned block leave their bytes zero instead of throwing.
 			for (int i = currentAdd; i < currentAdd + length / 2; i++)
 			{
-				// counter2 + 1 < length keeps a two-byte copy from running past the end of the
+				// byteIndex + 1 < length keeps a two-byte copy from running past the end of the
 				// destination when length is odd.
-				if (i < registerBlock.Length && counter2 + 1 < bAscii.Length)
+				if (i < registerBlock.Length && byteIndex + 1 < bAscii.Length)
 				{
-					Buffer.BlockCopy(BitConverter.GetBytes(registerBlock[i]), 0, bAscii, counter2, 2);
+					Buffer.BlockCopy(BitConverter.GetBytes(registerBlock[i]), 0, bAscii, byteIndex, 2);
 				}
-				counter2 = counter2 + 2;
+				byteIndex = byteIndex + 2;
 			}
 
 			return bAscii;
@@ -770,11 +770,11 @@ namespace Common.com485
 					}
 				}
 			}
-			catch (Exception o)
+			catch (Exception ex)
 			{
 				Console.WriteLine(e.Value);
-				Console.WriteLine(o.Message);
-				Console.WriteLine(o.StackTrace);
+				Console.WriteLine(ex.Message);
+				Console.WriteLine(ex.StackTrace);
 			}
 			return;
 		}

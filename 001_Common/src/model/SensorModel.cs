@@ -762,10 +762,10 @@ namespace Common.model
                 {
                     m_calculatedTimeMap[id] = new ArrayList();
                 }
-                ArrayList[] securtyCheck = (ArrayList[])m_sensorMap[id];
+                ArrayList[] sensorLists = (ArrayList[])m_sensorMap[id];
                 // Returns null when nothing new has arrived for this id since its last read. The
                 // first call for a new id always returns null.
-                if (securtyCheck != null && securtyCheck[0].Count == 0)
+                if (sensorLists != null && sensorLists[0].Count == 0)
                 {
                     return null;
                 }

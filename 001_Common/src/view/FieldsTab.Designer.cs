@@ -127,7 +127,7 @@ namespace Common.view
             this.revertButton.Size = new System.Drawing.Size(40, 40);
             this.revertButton.TabIndex = 14;
             this.revertButton.UseVisualStyleBackColor = true;
-            this.revertButton.Click += new System.EventHandler(this.revertButton1Click);
+            this.revertButton.Click += new System.EventHandler(this.revertButtonClick);
             // 
             // modbusUserFields
             // 

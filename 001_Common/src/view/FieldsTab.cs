@@ -166,7 +166,7 @@ namespace Common.view
                     // before the first populate does nothing.
                     if (m[MetaField.modbusFields.DETAILED_POPUP] != null)
                     {
-                        textBox.MouseDoubleClick += new MouseEventHandler(textBox_DobuleClickEvent);
+                        textBox.MouseDoubleClick += new MouseEventHandler(textBox_DoubleClickEvent);
                     }
 
                     break;
@@ -508,9 +508,9 @@ namespace Common.view
                                 // field shows NaN.
                                 m_model.ip = new System.Net.IPAddress(ba);
                             }
-                            catch (Exception ew)
+                            catch (Exception e)
                             {
-                                printException(ew);
+                                printException(e);
                                 modbusValueFloat = Single.NaN;
                                 modbusValueIp = modbusValueFloat.ToString();
                             }
@@ -527,9 +527,9 @@ namespace Common.view
                                 // This gives dash-separated pairs, such as "0A-1B-2C-3D".
                                 modbusValueHex = BitConverter.ToString(bh);
                             }
-                            catch (Exception eh)
+                            catch (Exception e)
                             {
-                                printException(eh);
+                                printException(e);
                                 modbusValueHex = "invalid";
                             }
 
@@ -616,8 +616,8 @@ namespace Common.view
                             // holds short values. These are different types from the OPTION field
                             // arrays. The pair becomes the register-to-value table that
                             // CHANGE_REGISTERS writes.
-                            int[] options2 = (int[])m[MetaField.modbusFields.OPTIONS];
-                            short[] mappings2 = (short[])m[MetaField.modbusFields.OPTION_MAPPINGS];
+                            int[] registerIds = (int[])m[MetaField.modbusFields.OPTIONS];
+                            short[] registerValues = (short[])m[MetaField.modbusFields.OPTION_MAPPINGS];
 
                             Button b = (Button)kv.Value;
 
@@ -632,11 +632,11 @@ namespace Common.view
                                 Hashtable optionsMap = new Hashtable();
                                 // With no mappings the table stays empty. When mappings are
                                 // present, OPTIONS must be at least as long as OPTION_MAPPINGS.
-                                if (mappings2 != null)
+                                if (registerValues != null)
                                 {
-                                    for (int i = 0; i < mappings2.Length; i++)
+                                    for (int i = 0; i < registerValues.Length; i++)
                                     {
-                                        optionsMap[options2[i]] = mappings2[i];
+                                        optionsMap[registerIds[i]] = registerValues[i];
                                     }
                                 }
 
@@ -978,7 +978,7 @@ namespace Common.view
             }
         }
 
-        private void textBox_DobuleClickEvent(object sender, EventArgs e)
+        private void textBox_DoubleClickEvent(object sender, EventArgs e)
         {
             TextBox t = (TextBox)sender;
             FieldClass f = (FieldClass)t.Tag;
@@ -1094,7 +1094,7 @@ namespace Common.view
             }
         }
 
-        private void revertButton1Click(object sender, EventArgs e)
+        private void revertButtonClick(object sender, EventArgs e)
         {
             // Reloads values from the model, and with isClear true it rebinds handlers and takes
             // new baselines from those values.

@@ -72,14 +72,14 @@ namespace UserHost.view
             m_logicalMap = UserFields.logicalMap;
             m_sortingMap = UserFields.sortingMap;
 
-            Hashtable m_userFieldMap = new Hashtable();
+            Hashtable userFieldMap = new Hashtable();
             foreach (int key in m_FieldMap.Keys)
             {
                 MetaField field = (MetaField)m_FieldMap[key];
                 if (field[MetaField.modbusFields.userMetadata] == null || 
                     (int)field[MetaField.modbusFields.userMetadata] == 0 )
                 {
-                    m_userFieldMap[key] = m_FieldMap[key];
+                    userFieldMap[key] = m_FieldMap[key];
                 }
             }
             
@@ -166,8 +166,8 @@ namespace UserHost.view
 
         void networkPingTimer_Tick(object sender, EventArgs e)
         {
-            Thread vt = new Thread(new ThreadStart(pingTcp));
-            vt.Start();
+            Thread pingThread = new Thread(new ThreadStart(pingTcp));
+            pingThread.Start();
 
             // isReloadModbus stays set until a tick finds the reader connected, so an address
             // typed while disconnected is applied once the link is up.
@@ -412,7 +412,7 @@ namespace UserHost.view
                             return;
                         }
 
-                        Hashtable temp_Map = new Hashtable();
+                        Hashtable knownFieldMap = new Hashtable();
 
                         // Only keys the device reports that are also in UserFields.modbusMap are
                         // kept; m_FieldMap came from that map, so the lookup below finds a field
@@ -421,24 +421,24 @@ namespace UserHost.view
                         {
                             if (UserFields.modbusMap[key] != null)
                             {
-                                temp_Map[key] = fieldMap[key];
+                                knownFieldMap[key] = fieldMap[key];
                             }
                         }
 
-                        Hashtable temp_Map2 = new Hashtable();
+                        Hashtable userFieldMap = new Hashtable();
 
 
-                        foreach (int key in temp_Map.Keys)
+                        foreach (int key in knownFieldMap.Keys)
                         {
                             //now only show the "user" fields
                             MetaField field = (MetaField)m_FieldMap[key];
                             if (field[MetaField.modbusFields.userMetadata] == null ||
                                 (int)field[MetaField.modbusFields.userMetadata] == 0)
                             {
-                                temp_Map2[key] = m_FieldMap[key];
+                                userFieldMap[key] = m_FieldMap[key];
                             }
                         }
-                        m_configTab.createModbusFields(temp_Map2);
+                        m_configTab.createModbusFields(userFieldMap);
                         resetFieldMap = false;
                     }
 
@@ -565,13 +565,13 @@ namespace UserHost.view
                 {
 
                     string savedCom = Common.UserSettings.Default.lastCom;
-                    foreach(string var in comCombo.Items)
+                    foreach(string port in comCombo.Items)
                     {
-                        if (savedCom != null && var == savedCom)
+                        if (savedCom != null && port == savedCom)
                         {
                             // Setting the selection raises comCombo_SelectedIndexChanged, which
                             // saves it again.
-                            comCombo.SelectedItem = var;
+                            comCombo.SelectedItem = port;
                         }
                     }
                 }
