@@ -103,7 +103,7 @@ namespace Common.com485
         /// removing keys on the copy leaves the source unchanged; values that are objects are
         /// shared, not duplicated.
         /// </summary>
-        protected MetaField(MetaField copy) : base((System.Collections.IDictionary)copy) { }
+        protected MetaField(MetaField copy) : base(copy) { }
 
         /// <summary>
         /// Overridden so a clone stays a MetaField rather than a plain Hashtable, keeping the enum

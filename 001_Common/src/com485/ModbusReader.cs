@@ -354,11 +354,11 @@ namespace Common.com485
 				if (mf[MetaField.modbusFields.IS_READ_ONLY] != null &&
 				    (int)mf[MetaField.modbusFields.IS_READ_ONLY] == 1)
 				{
-					readOnlyList.Add((MetaField)kvp.Value);
+					readOnlyList.Add(mf);
 				}
 				else
 				{
-					writableList.Add((MetaField)kvp.Value);
+					writableList.Add(mf);
 				}
 			}
 
@@ -413,7 +413,7 @@ namespace Common.com485
 
 			for (int i = 0; i < sortedFieldMap.Count; i++)
 			{
-				MetaField field = (MetaField)sortedFieldMap[i];
+				MetaField field = sortedFieldMap[i];
 				// Fields flagged PROTECTED are skipped while m_readProtected is set; it is cleared
 				// only by a write carrying key -2 and is set again on connect, close and
 				// setAddress.

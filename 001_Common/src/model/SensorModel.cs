@@ -332,16 +332,14 @@ namespace Common.model
             {
                 // Stores the value as a float. When several values arrive for one ID before a
                 // flush, only the last one is kept.
-                Object val = Convert.ToSingle(h[logicalID]);
-                bufferData[logicalID] = val;
+                bufferData[logicalID] = Convert.ToSingle(h[logicalID]);
             }
         }
         public void EnqueueCalcuatedValues(int logicalID, Object data)
         {
             lock (this)
             {
-                Object val = data;
-                bufferData[logicalID] = val;
+                bufferData[logicalID] = data;
             }
         }
 
@@ -771,18 +769,18 @@ namespace Common.model
                 }
                 // Every list is swapped for an empty one inside the lock, so the five returned
                 // lists line up sample for sample.
-                arr[0] = (ArrayList)((ArrayList[])m_sensorMap[id])[0];
-                ((ArrayList[])m_sensorMap[id])[0] = new ArrayList();
-                arr[1] = (ArrayList)((ArrayList[])m_sensorMap[id])[1];
-                ((ArrayList[])m_sensorMap[id])[1] = new ArrayList();
-                arr[2] = (ArrayList)((ArrayList[])m_sensorMap[id])[2];
-                ((ArrayList[])m_sensorMap[id])[2] = new ArrayList();
+                arr[0] = sensorLists[0];
+                sensorLists[0] = new ArrayList();
+                arr[1] = sensorLists[1];
+                sensorLists[1] = new ArrayList();
+                arr[2] = sensorLists[2];
+                sensorLists[2] = new ArrayList();
                 // Index 3 holds the time list and index 4 holds the alarm, which differs from the
                 // slot order in m_sensorMap.
                 arr[3] = (ArrayList)m_calculatedTimeMap[id];
                 m_calculatedTimeMap[id] = new ArrayList();
-                arr[4] = (ArrayList)((ArrayList[])m_sensorMap[id])[3];
-                ((ArrayList[])m_sensorMap[id])[3] = new ArrayList();
+                arr[4] = sensorLists[3];
+                sensorLists[3] = new ArrayList();
 
             }
             return arr;
@@ -882,7 +880,7 @@ namespace Common.model
                     // Register 1280 holds the alarm levels, and any value of 1 or more counts as
                     // an alarm; before it is read there is none. The map entry must be a boxed
                     // UInt16, or the cast throws.
-                    return modbusParameterMap[1280] != null && (UInt16)modbusParameterMap[1280] >= (int)1;
+                    return modbusParameterMap[1280] != null && (UInt16)modbusParameterMap[1280] >= 1;
                 }
                 else
                 {
@@ -1070,7 +1068,7 @@ namespace Common.model
                                         jInner.Add("value", Convert.ToInt16(val).ToString());
 
                                     }
-                                    catch (Exception e)
+                                    catch (Exception)
                                     {
                                         jInner.Add("value", val.ToString());
                                     }

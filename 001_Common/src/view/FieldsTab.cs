@@ -457,7 +457,6 @@ namespace Common.view
                                 // Only a boxed float unboxes here. A boxed double or int throws
                                 // and is shown as NaN.
                                 modbusValueFloat = (float)fields[logId];
-                                modbusValueFloat.ToString();
                             }
                             catch (Exception e)
                             {
@@ -467,7 +466,6 @@ namespace Common.view
                                 // With a NaN baseline the ratio test never succeeds, so any number
                                 // typed afterwards counts as modified.
                                 modbusValueFloat = Single.NaN;
-                                (modbusValueFloat).ToString();
                             }
 
                             TextBox fValue = (TextBox)kv.Value;
@@ -584,7 +582,7 @@ namespace Common.view
                             {
                                 printException(e);
                                 modbusValueFloat = Single.NaN;
-                                displayTime = (modbusValueFloat).ToString(); ;
+                                displayTime = (modbusValueFloat).ToString();
 
                                 // If the device time cannot be read, the setter is left active so
                                 // the time can be set by hand.
