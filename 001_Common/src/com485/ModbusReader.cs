@@ -169,9 +169,8 @@ namespace Common.com485
 		public VersionDetail getFieldMapByVersion(Hashtable modelHash)
 		{
 			VersionDetail vd = new VersionDetail();
-			// Keys 1301 and 1287 are the logical ids of DETECTOR_TYPE and MODEL used by readModel.
 			// A gas detector skips version parsing and gets a fixed model, version and letter.
-			object detectorType = modelHash[1301];
+			object detectorType = modelHash[(int)UserFields.logicalFieldsEnum.DETECTOR_TYPE];
 
 			if (detectorType != null && detectorType.GetType() == typeof(UInt16) &&
 			    UserFields.isGAS((UInt16) detectorType))
@@ -183,7 +182,7 @@ namespace Common.com485
 				return vd;
 			}
 
-			String ModelVer = (String)modelHash[1287];
+			String ModelVer = (String)modelHash[(int)UserFields.logicalFieldsEnum.MODEL];
 			if(ModelVer == null)
 			{
 				return null;
@@ -332,8 +331,8 @@ namespace Common.com485
 			Hashtable mdlhash = new Hashtable();
 			Hashtable ret = null;
 
-			mdlhash[UserFields.logicalFieldsEnum.MODEL] = fieldMap[1287];
-			mdlhash[UserFields.logicalFieldsEnum.DETECTOR_TYPE] = fieldMap[1301];
+			mdlhash[UserFields.logicalFieldsEnum.MODEL] = fieldMap[(int)UserFields.logicalFieldsEnum.MODEL];
+			mdlhash[UserFields.logicalFieldsEnum.DETECTOR_TYPE] = fieldMap[(int)UserFields.logicalFieldsEnum.DETECTOR_TYPE];
 			if (mdlhash[UserFields.logicalFieldsEnum.MODEL] != null)
 			{
 				ret = readRegisters(address, mdlhash);
